@@ -130,9 +130,9 @@ namespace Talrelor {
 		/// </summary>
 		public static explicit operator byte[](FlashHeader theFlashHeader) {
 			//Decorations, Decorations, we like decos
-			if (!theFlashHeader.ProdName.EndsWith("\0")) theFlashHeader.ProdName = theFlashHeader.ProdName + "\0";
-			if (!theFlashHeader.Version.EndsWith("\0")) theFlashHeader.Version = theFlashHeader.Version + "\0";
-			if (!theFlashHeader.SerialNumber.EndsWith("\0")) theFlashHeader.SerialNumber = theFlashHeader.SerialNumber + "\0";
+			if (!theFlashHeader.ProdName.EndsWith("\0", StringComparison.Ordinal)) theFlashHeader.ProdName = theFlashHeader.ProdName + "\0";
+			if (!theFlashHeader.Version.EndsWith("\0", StringComparison.Ordinal)) theFlashHeader.Version = theFlashHeader.Version + "\0";
+			if (!theFlashHeader.SerialNumber.EndsWith("\0", StringComparison.Ordinal)) theFlashHeader.SerialNumber = theFlashHeader.SerialNumber + "\0";
 			// Written data is 35 bytes plus the string lengths (8 check bytes, three 2-byte
 			// counts, 20 bytes of IDs and addresses, 1 flag byte), so the last 3 bytes stay zero.
 			// Example: "A", "1", "S" become 2 chars each, giving a 44-byte array with 41 bytes
