@@ -84,10 +84,7 @@ namespace Talrelor {
 					temp += Convert.ToChar(rawFlashHeader[offset]);
 					offset++;
 				}
-				// Nothing is trimmed in this form, so strings written by the byte[] conversion
-				// come back with their trailing null and differ under == from the same header read
-				// in fixed form.
-				retval.ProdName = temp;
+				retval.ProdName = temp.TrimEnd(new char[] { '\0' });
 				//string 2
 				stringLength = BitConverter.ToUInt16(rawFlashHeader, offset);
 				offset += sizeof(UInt16);
@@ -96,7 +93,7 @@ namespace Talrelor {
 					temp += Convert.ToChar(rawFlashHeader[offset]);
 					offset++;
 				}
-				retval.Version = temp;
+				retval.Version = temp.TrimEnd(new char[] { '\0' });
 				//string 3
 				stringLength = BitConverter.ToUInt16(rawFlashHeader, offset);
 				offset += sizeof(UInt16);
@@ -105,7 +102,7 @@ namespace Talrelor {
 					temp += Convert.ToChar(rawFlashHeader[offset]);
 					offset++;
 				}
-				retval.SerialNumber = temp;
+				retval.SerialNumber = temp.TrimEnd(new char[] { '\0' });
 				retval.productID = BitConverter.ToUInt32(rawFlashHeader, offset);
 				offset += sizeof(uint);
 				retval.prodIDExt = BitConverter.ToUInt32(rawFlashHeader, offset);
