@@ -101,6 +101,11 @@ namespace Tests {
 			FlashHeader back = (FlashHeader)(byte[])written;
 			Assert.True(back == written);
 			Assert.Equal(written.GetHashCode(), back.GetHashCode());
+			// 246 string chars with their terminators would make 284 bytes, the fixed form's size
+			written.ProdName = new string('P', 83);
+			written.Version = new string('V', 81);
+			written.SerialNumber = new string('S', 79);
+			Assert.True((FlashHeader)(byte[])written == written);
 		}
 
 		[Fact]

@@ -131,7 +131,8 @@ namespace Talrelor {
 			if (!theFlashHeader.Version.EndsWith("\0", StringComparison.Ordinal)) theFlashHeader.Version = theFlashHeader.Version + "\0";
 			if (!theFlashHeader.SerialNumber.EndsWith("\0", StringComparison.Ordinal)) theFlashHeader.SerialNumber = theFlashHeader.SerialNumber + "\0";
 			// Written data is 35 bytes plus the string lengths (8 check bytes, three 2-byte
-			// counts, 20 bytes of IDs and addresses, 1 flag byte), so the last 3 bytes stay zero.
+			// counts, 20 bytes of IDs and addresses, 1 flag byte), so the last 3 bytes stay zero
+			// (2 where the array would be 284 bytes long).
 			// Example: "A", "1", "S" become 2 chars each, giving a 44-byte array with 41 bytes
 			// written.
 			byte[] temp = new byte[38 + theFlashHeader.ProdName.Length + theFlashHeader.Version.Length + theFlashHeader.SerialNumber.Length];
@@ -185,6 +186,8 @@ namespace Talrelor {
 			tempData = BitConverter.GetBytes(theFlashHeader.ItisApplication);
 			tempData.CopyTo(temp, offset);
 			offset += tempData.Length;
+			// 284 bytes would be read back as the fixed form, so that size drops one zero byte
+			if (temp.Length == FLASHHEADER_MAX_SIZE) Array.Resize(ref temp, FLASHHEADER_MAX_SIZE - 1);
 			return temp;
 		}
 		public static bool operator ==(FlashHeader lhs, FlashHeader rhs) {
