@@ -47,11 +47,11 @@ namespace Talrelor {
 				// 92+84=176, and 176+84=260, where productID starts.
 				int offsetVersion = 0x5C;
 				retval.SerialNumber = "";
-				int offsetSerialNum = Convert.ToInt32("B0", 16);
+				int offsetSerialNum = 0xB0;
 				for (int i = 0; i < MAX_STRINGSIZE; i++) {
-					retval.ProdName += Convert.ToChar(rawFlashHeader[offsetPName + i]).ToString();
-					retval.Version += Convert.ToChar(rawFlashHeader[offsetVersion + i]).ToString();
-					retval.SerialNumber += Convert.ToChar(rawFlashHeader[offsetSerialNum + i]).ToString();
+					retval.ProdName += Convert.ToChar(rawFlashHeader[offsetPName + i]);
+					retval.Version += Convert.ToChar(rawFlashHeader[offsetVersion + i]);
+					retval.SerialNumber += Convert.ToChar(rawFlashHeader[offsetSerialNum + i]);
 				}
 				//Nuke null strings
 				retval.ProdName = retval.ProdName.TrimEnd(new char[] { '\0' });
