@@ -135,7 +135,7 @@ namespace Talrelor {
 			// (2 where the array would be 284 bytes long).
 			// Example: "A", "1", "S" become 2 chars each, giving a 44-byte array with 41 bytes
 			// written.
-			byte[] temp = new byte[38 + theFlashHeader.ProdName.Length + theFlashHeader.Version.Length + theFlashHeader.SerialNumber.Length];
+			byte[] temp = new byte[FLASHHEADER_MIN_SIZE + theFlashHeader.ProdName.Length + theFlashHeader.Version.Length + theFlashHeader.SerialNumber.Length];
 			int offset = 0;
 			//dehexify
 			byte[] tempData = BitConverter.GetBytes(theFlashHeader.IMGcheckField);
