@@ -221,8 +221,7 @@ namespace Talrelor {
 		public override int GetHashCode() {
 			// The hash is built from the same fields that == compares, so equal headers hash
 			// alike.
-			string retval = this.ToString();
-			return retval.GetHashCode();
+			return this.ToString().GetHashCode();
 		}
 		public override string ToString() {
 			StringBuilder retval = new StringBuilder(400);
